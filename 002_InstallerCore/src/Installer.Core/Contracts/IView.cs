@@ -1,0 +1,6 @@
+namespace Installer.Core.Contracts
+{
+    public interface IView
+    {
+    }
+}
