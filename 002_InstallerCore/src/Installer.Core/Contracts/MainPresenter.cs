@@ -46,7 +46,7 @@ namespace Installer.Core.Contracts
                 });
                     
                 if(success) View.CheckNewVersions(success, null);
-                else UpdateApplicationAsync();
+                else await UpdateApplicationAsync();
             }
             else
             {
@@ -54,7 +54,7 @@ namespace Installer.Core.Contracts
             }
         }
 
-        public async void UpdateApplicationAsync()
+        public async Task UpdateApplicationAsync()
         {
             View.UpdatingApp();
 
