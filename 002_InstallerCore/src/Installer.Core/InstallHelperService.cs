@@ -22,9 +22,9 @@ namespace Installer.Core
         public InstallHelperService()
         {
             this.UserName = Environment.UserName;
-            this.LocalPath = "C:\\Users\\" + UserName;
+            this.LocalPath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
             this.appsettings = DeserializationJsonFile();
-            this.FullLocalPath = this.LocalPath + "\\" + appsettings.FolderName + "\\";
+            this.FullLocalPath = Path.Combine(this.LocalPath, appsettings.FolderName) + Path.DirectorySeparatorChar;
            
 
         }
