@@ -168,11 +168,12 @@ namespace Installer.Core
 
             return new Tuple<bool, string>(false, "No local version control file.");
         }
-        public async Task<bool> CheckVersionsEqualityAsync()
+        public async Task<bool?> CheckVersionsEqualityAsync()
         {
             try
             {
                 var result = await DownloadFile(appsettings.Host_port + appsettings.FileControlVersion, "remote_" + appsettings.FileControlVersion);
+                if (!result) return null;
 
                 var remoteVersion = ReadVersionFile("remote_" + appsettings.FileControlVersion);
 
@@ -192,7 +193,7 @@ namespace Installer.Core
             }
             catch (Exception)
             {
-                return false;
+                return null;
             }
         }
         private class MyWebClient : WebClient
@@ -212,8 +213,6 @@ namespace Installer.Core
 
                 
                 RunningProcess();
-                Directory.Delete(this.FullLocalPath, true);
-                DirectoryInfo di = Directory.CreateDirectory(this.LocalPath);
                 var result = await DownloadFile(appsettings.Host_port + appsettings.FileControlVersion, appsettings.FileControlVersion);
 
                 if (result)
@@ -224,6 +223,8 @@ namespace Installer.Core
 
                     if (zipResult)
                     {
+                        Directory.Delete(this.FullLocalPath, true);
+                        DirectoryInfo di = Directory.CreateDirectory(this.LocalPath);
                         ZipFile.ExtractToDirectory(appsettings.NameFile + ".zip", this.FullLocalPath);
                         File.Delete(appsettings.NameFile + ".zip");
                         File.Move(appsettings.FileControlVersion, this.FullLocalPath + appsettings.FileControlVersion);

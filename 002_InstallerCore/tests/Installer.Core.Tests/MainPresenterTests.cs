@@ -151,7 +151,8 @@ namespace Installer.Core.Tests
             await presenter.CheckLocalAppAsync();
             File.Delete(Path.Combine(appFolder, "connection-info.json"));
 
-            presenter.RunApp();
+            await presenter.RunAppAsync();
+            Assert.Equal("{}", AppFile("connection-info.json"));
 
             string[] expected = { "InventoryAppClient.Wpf.exe", "connection-info.json", "readme.txt", "started", "version.txt" };
             for (int i = 0; i < 100 && AppFiles().Length < expected.Length; i++) await Task.Delay(50);
@@ -171,12 +172,27 @@ namespace Installer.Core.Tests
             Assert.Equal(new[] { "CheckNewVersions" }, view.Calls);
             Assert.Equal((false, "No local version control file."), view.Result);
 
+            // A failed check or update leaves the installed app in place: the first check gets a version file
+            // with no version, the last one no file but an earlier check's.
             File.WriteAllText(Path.Combine(appFolder, "version.txt"), "1.0.0");
+            Publish("", withArchive: false);
+            view.Calls.Clear();
+            await presenter.CheckLocalAppAsync();
+            Assert.Equal(new[] { "CheckNewVersions" }, view.Calls);
+            Assert.Equal((false, "Couldn`t download remote version file"), view.Result);
+
             Publish("2.0.0", withArchive: false);
             view.Calls.Clear();
             await presenter.CheckLocalAppAsync();
             Assert.Equal((false, "Update Failed. No server files."), view.Result);
             Assert.Equal(new[] { "UpdatingApp", "UpdateApplication" }, view.Calls);
+            Assert.Equal("1.0.0", AppFile("version.txt"));
+
+            File.Delete(Path.Combine(served, "version.txt"));
+            view.Calls.Clear();
+            await presenter.CheckLocalAppAsync();
+            Assert.Equal(new[] { "CheckNewVersions" }, view.Calls);
+            Assert.Equal("1.0.0", AppFile("version.txt"));
         }
 
         private class RecordingView : IMainView

@@ -8,7 +8,7 @@ namespace Installer.Core.Contracts
         bool IsLocalAppExists();
         Task<(bool, string)> DownloadApplicationAsync();
         Tuple<bool,string> CheckLocalVersionControlFile();
-        Task<bool> CheckVersionsEqualityAsync();
+        Task<bool?> CheckVersionsEqualityAsync();
         Task<(bool,string)> UpdateApplicationAsync();
         Task GetConfigAsync();
         void StartApplication();

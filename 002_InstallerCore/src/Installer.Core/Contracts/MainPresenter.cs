@@ -38,14 +38,15 @@ namespace Installer.Core.Contracts
 
             if (localVer.Item1)
             {
-                bool success = false;
+                bool? success = false;
                 await Task.Run(() =>
                 {
                     var result = _installHelperService.CheckVersionsEqualityAsync().Result;
                     success = result;
                 });
                     
-                if(success) View.CheckNewVersions(success, null);
+                if(success == true) View.CheckNewVersions(true, null);
+                else if (success == null) View.CheckNewVersions(false, "Couldn`t download remote version file");
                 else await UpdateApplicationAsync();
             }
             else
@@ -87,9 +88,9 @@ namespace Installer.Core.Contracts
 
             View.DownloadApplication(success, info);
         }
-        public void RunApp()
+        public async Task RunAppAsync()
         {
-            _installHelperService.GetConfigAsync();
+            await _installHelperService.GetConfigAsync();
             _installHelperService.StartApplication();
         }
         public void Attach(IMainView view, object[] args)

@@ -92,9 +92,10 @@ namespace Installer
             }
         }
 
-        private void OK_Button_Click(object sender, RoutedEventArgs e)
+        private async void OK_Button_Click(object sender, RoutedEventArgs e)
         {
-            _presenter.RunApp();
+            btnOK.IsEnabled = false;
+            await _presenter.RunAppAsync();
             System.Windows.Application.Current.Shutdown();
         }
         private void OK_Button_Close_Click(object sender, RoutedEventArgs e)
