@@ -13,7 +13,7 @@ import zipfile
 from urllib.parse import urlparse
 
 here = os.path.dirname(os.path.abspath(__file__))
-with open(os.path.join(here, '..', '..', '001_WPF', 'src', 'UpdateProgHelper', 'Presenter', 'WPF', 'appsettings.json')) as f:
+with open(os.path.join(here, '..', '..', 'src', 'Installer.Wpf', 'appsettings.json')) as f:
     settings = json.load(f)
 with open(os.path.join(here, settings['FileControlVersion'])) as f:
     version = f.readline().strip()
