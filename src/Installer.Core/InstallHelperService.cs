@@ -183,9 +183,7 @@ namespace Installer.Core
 
                 Version serverVersion = new Version(remoteVersion);
 
-                int result2 = serverVersion.CompareTo(userVersion);
-
-                if (result2 > 0)
+                if (serverVersion.CompareTo(userVersion) > 0)
                     return false;
                 else
                     //Stable version
@@ -224,7 +222,7 @@ namespace Installer.Core
                     if (zipResult)
                     {
                         Directory.Delete(this.FullLocalPath, true);
-                        DirectoryInfo di = Directory.CreateDirectory(this.LocalPath);
+                        Directory.CreateDirectory(this.LocalPath);
                         ZipFile.ExtractToDirectory(appsettings.NameFile + ".zip", this.FullLocalPath);
                         File.Delete(appsettings.NameFile + ".zip");
                         File.Move(appsettings.FileControlVersion, this.FullLocalPath + appsettings.FileControlVersion);

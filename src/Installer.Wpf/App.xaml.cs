@@ -25,7 +25,7 @@ namespace Installer
            
             using (ILifetimeScope scope = Container.BeginLifetimeScope())
             {
-                MainWindow form = scope.Resolve<MainWindow>();
+                scope.Resolve<MainWindow>();
             }
         }
     }

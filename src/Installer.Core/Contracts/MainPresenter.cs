@@ -41,8 +41,7 @@ namespace Installer.Core.Contracts
                 bool? success = false;
                 await Task.Run(() =>
                 {
-                    var result = _installHelperService.CheckVersionsEqualityAsync().Result;
-                    success = result;
+                    success = _installHelperService.CheckVersionsEqualityAsync().Result;
                 });
                     
                 if(success == true) View.CheckNewVersions(true, null);
