@@ -35,7 +35,7 @@ namespace Installer.Core
             var mylocation = Path.Combine(appRoot, System.Diagnostics.Process.GetCurrentProcess().ProcessName + ".exe");
             return mylocation;
         }
-        private void RunningProcess() 
+        private void KillRunningClient() 
         {
             Process[] processes = Process.GetProcesses();
             foreach (Process proc in processes)
@@ -120,7 +120,7 @@ namespace Installer.Core
         }
         public async Task<(bool,string)> DownloadApplicationAsync()
         {
-            RunningProcess();
+            KillRunningClient();
             try
             {
                 var result = await DownloadFile(appsettings.Host_port + appsettings.FileControlVersion, appsettings.FileControlVersion);
@@ -210,7 +210,7 @@ namespace Installer.Core
             {
 
                 
-                RunningProcess();
+                KillRunningClient();
                 var result = await DownloadFile(appsettings.Host_port + appsettings.FileControlVersion, appsettings.FileControlVersion);
 
                 if (result)
