@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Installer.Core.Tests
 {
-    // The jobs run as App and MainWindow join them, against an update server on 127.0.0.1.
+    // The installer runs as App and MainWindow wire it, against an update server on 127.0.0.1.
     // All tests stay in this one class: they change the process-wide working directory, so they must not run in parallel.
     public class MainPresenterTests : IDisposable
     {
